@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.IO.Ports;
 using Xunit;
 
@@ -37,6 +40,29 @@ namespace DR_RS485_Test
         public void GetDataStringDecodesReply(byte[] data, string text)
         {
             Assert.Equal(text, dr.GetDataString(dr.SendData(0x03, data)));
+        }
+
+        [Fact]
+        public void ProgramScansBus()
+        {
+            string dir = AppContext.BaseDirectory;
+            string link = Path.Combine(Path.GetTempPath(), "dr485-" + Guid.NewGuid());
+            Process device = Process.Start("python3", new[] { Path.Combine(dir, "../../../../stubs/dr_device.py"), link, "2", "5" });
+            try
+            {
+                for (int i = 0; i < 100 && !File.Exists(link); i++)
+                    System.Threading.Thread.Sleep(50);
+                ProcessStartInfo start = new ProcessStartInfo(Path.Combine(dir, "DR_RS485_Test"), new[] { link, "6" });
+                start.RedirectStandardOutput = true;
+                Process program = Process.Start(start);
+                Assert.Equal("2: DR-2\n5: DR-5\n", program.StandardOutput.ReadToEnd());
+                program.WaitForExit();
+            }
+            finally
+            {
+                device.Kill();
+                File.Delete(link);
+            }
         }
     }
 }
