@@ -112,7 +112,7 @@ namespace DR_RS485_Test
             sdata[(byte)DataType.SA] = _ID;
             sdata[(byte)DataType.Len] = (byte)data.Length;
             for (int i = 4; i < data.Length + 4; i++)
-                sdata[i] = (byte)data[i - 4];
+                sdata[i] = data[i - 4];
             CalculateChecksum(sdata);
             sdata[sdata.Length - 1] = 0x0A;
             return sdata;
