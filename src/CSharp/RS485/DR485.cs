@@ -44,7 +44,7 @@ namespace DR_RS485_Test
                 i = 0;
                 while (i < dataLength)
                 {
-                    dat += Convert.ToChar(data[i + 5]);
+                    dat += Convert.ToChar(data[i + (byte)DataType.Dat]);
                     i++;
                 }
             }
